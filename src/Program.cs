@@ -1,0 +1,14 @@
+using JalteVo;
+
+internal static class ApplicationConfiguration
+{
+    /// <summary>
+    /// Must run before any form is created, or SetCompatibleTextRenderingDefault throws.
+    /// </summary>
+    public static void Initialize()
+    {
+        Application.EnableVisualStyles();
+        Application.SetCompatibleTextRenderingDefault(false);
+        Application.SetHighDpiMode(HighDpiMode.SystemAware);
+    }
+}
