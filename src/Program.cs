@@ -9,6 +9,18 @@ internal static class ApplicationConfiguration
     {
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
+#if NET
         Application.SetHighDpiMode(HighDpiMode.SystemAware);
+#endif
+    }
+}
+
+internal static class Program
+{
+    [STAThread]
+    private static void Main()
+    {
+        ApplicationConfiguration.Initialize();
+        Application.Run(new Form1());
     }
 }

@@ -25,6 +25,8 @@ namespace JalteVo
         private Label actualizacion;
         private Label estado;
         private System.Windows.Forms.Timer reloj;
+        // Game server host, used both by the JUGAR arguments and by VerificarServidor.
+        private static readonly string servidor = Environment.GetEnvironmentVariable("EVTEBEX_SERVIDOR") ?? "203.0.113.10";
 
         public Form1()
         {
@@ -146,7 +148,7 @@ namespace JalteVo
                 // client that failed the check.
                 File.WriteAllText(infoFile, exe);
                 // Start failures are shown to the user rather than escaping the click handler.
-                try { Process.Start(new ProcessStartInfo(exe) { WorkingDirectory = working, Arguments = "connect /u203.0.113.10 /p44406", UseShellExecute = true }); }
+                try { Process.Start(new ProcessStartInfo(exe) { WorkingDirectory = working, Arguments = $"connect /u{servidor} /p44406", UseShellExecute = true }); }
                 catch (Exception error) { MessageBox.Show(error.Message); }
             };
             // CREAR CUENTA
@@ -461,11 +463,11 @@ namespace JalteVo
                 // A connect still pending after 3000 ms is cancelled and throws, which the catch
                 // reports as offline.
                 using var cts = new CancellationTokenSource(3000);
-                // The host and port must match the /u and /p arguments passed to the client in the
-                // JUGAR click handler.
-                await tcp.ConnectAsync("203.0.113.10",
-                                       44406,
-                                       cts.Token);
+                using var cancelar = cts.Token.Register(tcp.Close);
+                // The port must match the /p argument passed to the client in the JUGAR click
+                // handler.
+                await tcp.ConnectAsync(servidor,
+                                       44406);
                 // The form may have closed while the connect was awaited, so its labels are no
                 // longer touched.
                 if (IsDisposed) { return; }
