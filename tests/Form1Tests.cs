@@ -2,7 +2,6 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
-using JalteVo;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 

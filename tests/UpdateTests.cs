@@ -24,7 +24,7 @@ public class UpdateTests
         System.Diagnostics.Process.Start("chmod", "+x " + result.SetupPath).WaitForExit();
         UpdateInstaller.Install(result.SetupPath, result.BackupPath);
         Assert.Equal(File.ReadAllBytes(typeof(UpdateInstaller).Assembly.Location), File.ReadAllBytes(result.BackupPath));
-        for (var i = 0; i < 100 && !File.Exists(marker); i++) await Task.Delay(100);
+        for (var i = 0; i < 100 && !(File.Exists(marker) && File.ReadAllText(marker).EndsWith("\n")); i++) await Task.Delay(100);
         Assert.Equal("instalado\n", File.ReadAllText(marker));
     }
 
