@@ -204,7 +204,7 @@ namespace JalteVo
             {
                 // All three flags are checked so only one install or update runs at a time, even
                 // from buttons this path does not disable.
-                if (instalandoJuego | actualizandoCliente | actualizandoLauncher)
+                if (instalandoJuego || actualizandoCliente || actualizandoLauncher)
                 {
                     return;
                 }
